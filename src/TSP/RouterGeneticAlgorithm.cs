@@ -1,0 +1,297 @@
+using App.Routing;
+using CityNetwork;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace TSP
+{
+	public static partial class RouterGeneticAlgorithm
+	{
+
+		public static System.Random Random 
+		{
+			get
+			{
+				return RouteSupportHelpers.Generator;
+			}
+		}
+
+		public static void swap<T>(T[] array, int x, int y)
+		{
+			var obj = array[x];
+			array[x] = array[y];
+			array[y] = obj;
+		}
+
+		public static void shuffle<T>(T[] array)
+		{
+			for (int i = 0; i < array.Length; i++)
+			{
+				// Swaps each slot with a random slot at or after it. Because Next(i, Length)
+				// excludes Length, every order is equally likely.
+				RouterGeneticAlgorithm.swap(array, i, RouterGeneticAlgorithm.Random.Next(i, array.Length));
+			}
+		}
+
+		public static int[] randRoute(CityNet citynet, int cityfrom, int cityto)
+		{
+            // Retries until ValidateRoute accepts the route. This never returns if no valid route
+            // exists between cityfrom and cityto.
+            while (true)
+            {
+                int[] array = Enumerable.Range(0, citynet.CityCount).Select(i => i).ToArray();
+                shuffle(array);
+                // Pins cityfrom to the first slot and cityto to the last. The search assumes
+                // cityfrom and cityto are different cities in the range 0..CityCount-1.
+                swap(array, Array.IndexOf(array, cityfrom), 0);
+                swap(array, Array.IndexOf(array, cityto), array.Length - 1);
+                if (citynet.ValidateRoute(array).Item1)
+                {
+                    return array;
+                }
+            }
+        }
+
+		public static T[] swapMutate<T>(T[] array, int x, int y)
+		{
+			var ret = array.Select((v, i) =>
+			{
+				if (i == x)
+				{
+					return array[y];
+				}
+				if (i == y)
+				{
+					return array[x];
+				}
+				return v;
+			});
+
+			return ret.ToArray();
+		}
+
+		public static GenoRoute[] mutateGenepool(CityNet citynet, GenoRoute[] genepool, double probability)
+		{
+			return ((IEnumerable<GenoRoute>)genepool).SelectMany(i => 
+			{
+				if ((RouterGeneticAlgorithm.Random.NextDouble() < probability))
+				{
+					int rlength = i.Route.Length - 1;
+					// Swap positions fall in 1..Length-4 because Next excludes its upper bound, so
+					// the start and end cities never move. Both picks may be equal, which leaves
+					// the route unchanged. Routes of 4 cities or fewer make Next throw.
+					int[] mroute = swapMutate(i.Route, RouterGeneticAlgorithm.Random.Next(1, rlength - 2), RouterGeneticAlgorithm.Random.Next(1, rlength - 2));
+					var patternInput = citynet.ValidateRoute(mroute);
+					bool vroute = patternInput.Item1;
+					double droute = patternInput.Item2;
+					// A mutation that yields an invalid route removes the route from the pool
+					// instead of keeping the original, so mutation can shrink the pool.
+					return (vroute) ? new[] { new GenoRoute(new Tuple<int[], double>(mroute, droute)) } : new GenoRoute[0];
+				}
+					return new[] { i };
+
+			}).ToArray<GenoRoute>();
+		}
+
+
+
+		public static FSharpFunc<GenoRoute[], GenoRoute[]> sortbyDistance
+		{
+			get
+			{
+				return RouteSupportHelpers.RouteOperator;
+			}
+		}
+
+		public static GenoRoute[] trimGenepool(GenoRoute[] genepool, int cap)
+		{
+			// A pool at or below cap is returned unsorted and as the same array.
+			if (genepool.Length > cap)
+			{
+				GenoRoute[] sortedpool = RouterGeneticAlgorithm.sortbyDistance.Invoke(genepool);
+				// Keeps the first cap routes after sorting by distance. A negative cap gives an
+				// empty pool.
+				return ((IEnumerable<int>)Enumerable.Range(0, Math.Max(cap, 0)).Select(i => i).ToArray<int>()).Select(i =>
+				{
+					return sortedpool[i];
+				}).ToArray<GenoRoute>();
+			}
+			return genepool;
+		}
+
+		public static string verboseRoute(GenoRoute genoroute)
+		{
+			string str = "";
+			int[] array = genoroute.Route;
+			for (int i = 0; i < array.Length; i++)
+			{
+				int city = array[i];
+				str = str + ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<int, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("{%A}-")).Invoke(city);
+			}
+			return str + ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<double, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<double, string>, Unit, string, string, double>("| %A")).Invoke(genoroute.Distance);
+		}
+
+		public static string verbosePool(GenoRoute[] genepool)
+		{
+			string str = "";
+			GenoRoute[] array = genepool;
+			for (int i = 0; i < array.Length; i++)
+			{
+				GenoRoute route = array[i];
+				str = str + RouterGeneticAlgorithm.verboseRoute(route) + "\n";
+			}
+			return str;
+		}
+
+		public static FSharpList<int> cxover(FSharpList<int> a,FSharpList<int> b)
+		{
+			Func<FSharpList<int>, FSharpList<int>, FSharpList<int>, FSharpList<int>> func = null;
+			// Builds the child left to right: each slot of suba that holds a city is copied as is,
+			// and each -1 slot takes the next city from fillb in order. fillb must hold at least
+			// as many cities as suba has -1 slots, or fillb.Head fails on an empty list.
+			func = ((FSharpList<int> child, FSharpList<int> suba, FSharpList<int> fillb) => (suba.Length != 0) ? ((suba.Head != -1) ? func(Operators.op_Append(child, FSharpList<int>.Cons(suba.Head, FSharpList<int>.Empty)), suba.Tail, fillb) : func(Operators.op_Append(child, FSharpList<int>.Cons(fillb.Head, FSharpList<int>.Empty)), suba.Tail, fillb.Tail)) : child);
+			return func(FSharpList<int>.Empty, a, b);
+		}
+
+		public static Tuple<int[], string> cxoverRoutes(GenoRoute grouteA, GenoRoute grouteB)
+		{
+			// Picks two cut points in 1..Length-3 and sorts them, so the kept slice of route A
+			// never touches the fixed start or the last slot. Next's upper bound is exclusive, so
+			// a route of 3 cities or fewer makes Next throw.
+			FSharpList<int> rangeA = ListModule.Sort(FSharpList<int>.Cons(RouterGeneticAlgorithm.Random.Next(1, grouteA.Route.Length - 2), FSharpList<int>.Cons(RouterGeneticAlgorithm.Random.Next(1, grouteA.Route.Length - 2), FSharpList<int>.Empty)));
+			FSharpList<int> subsetA = SeqModule.ToList(((IEnumerable<int>)Enumerable.Range(0, grouteA.Route.Length).Select(i => i).ToArray<int>()).Select(i =>
+			{
+				if ((((i >= rangeA[0]) ? true : false) && ((i <= rangeA[1]) ? true : false)))
+				{
+					return grouteA.Route[i];
+				}
+				return -1;
+			}));
+			// Route B's cities in B's order, minus any city kept from A; these fill A's -1 gaps.
+			// For example, A=[0,3,1,2,4], B=[0,2,3,1,4] with cuts 1..2 gives SubsA=[-1,3,1,-1,-1],
+			// FillB=[0,2,4] and child=[0,3,1,2,4].
+			FSharpList<int> subsetB = SeqModule.ToList(((IEnumerable<int>)grouteB.Route).Where(i =>
+			{
+				return !ListModule.Exists(FSharpFunc<int, bool>.FromConverter(x => x == i), subsetA);
+			}));
+			FSharpList<int> child = RouterGeneticAlgorithm.cxover(subsetA, subsetB);
+			string text = "";
+			text = text + ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<int[], FSharpFunc<int[], FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, string>>>>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int[], FSharpFunc<int[], FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, string>>>>>, Unit, string, string, Tuple<int[], int[], FSharpList<int>, FSharpList<int>, FSharpList<int>>>("GRouteA: %A\nGRouteB: %A\n SubsA: %A\n FillB: %A\n Child: %A\n\n")).Invoke(grouteA.Route).Invoke(grouteB.Route).Invoke(subsetA).Invoke(subsetB).Invoke(child);
+			int[] item = ((IEnumerable<int>)child).Select(i => i).ToArray<int>();
+			return new Tuple<int[], string>(item, text);
+		}
+
+		public static Tuple<GenoRoute[], string> cxoverGenePool(CityNet cxoverconf_0, GenoRoute[] cxoverconf_1, int cxoverconf_2)
+		{
+			var cxoverconf = new Tuple<CityNet, GenoRoute[], int>(cxoverconf_0, cxoverconf_1, cxoverconf_2);
+			Tuple<CityNet, GenoRoute[], int> tuple = cxoverconf;;
+			int population = tuple.Item3;
+			GenoRoute[] genepool = tuple.Item2;
+			CityNet citynet = tuple.Item1;
+			string verbose = "";
+			// Pairs neighbours 0-1, 2-3 and so on. With an odd pool the last route has no partner
+			// and is only carried over, for example 7 routes give 3 pairs.
+			int num = (genepool.Length % 2 == 0) ? (genepool.Length / 2) : ((genepool.Length - 1) / 2); //consider odd numbers
+			int routePairs = num;
+			GenoRoute[] children = ((IEnumerable<int>)Enumerable.Range(0, routePairs).Select(i => i).ToArray<int>()).Select(i =>
+			{
+				var patternInput = cxoverRoutes(genepool[i * 2], genepool[i * 2 + 1]);
+				string verb = patternInput.Item2;
+				int[] child = patternInput.Item1;
+				// The lambda appends to the captured string, so the log is filled only when
+				// ToArray forces the query.
+				verbose = verbose + verb;
+				var patternInput0 = citynet.ValidateRoute(child);
+				bool valid = patternInput0.Item1;
+				double distance = patternInput0.Item2;
+				if (valid)
+				{
+					return new GenoRoute(new Tuple<int[], double>(child, distance));
+				}
+				// An invalid child is dropped rather than repaired, so a generation can produce
+				// fewer children than pairs.
+				return null;
+			}).Where(route => route != null).ToArray<GenoRoute>();
+			// Parents stay in the pool next to their children; the pool can hold up to half as
+			// many routes again before trimming.
+			return new Tuple<GenoRoute[], string>(RouterGeneticAlgorithm.sortbyDistance.Invoke(SeqModule.ToArray<GenoRoute>(SeqModule.Append<GenoRoute>(genepool, children))), verbose);
+		}
+
+		public static Tuple<GenoRoute[], string> nextGenpool(CityNet generationConfig_0, GenoRoute[] generationConfig_1, int generationConfig_2, double generationConfig_3)
+		{
+			var generationConfig = new Tuple<CityNet, GenoRoute[], int, double>(generationConfig_0, generationConfig_1, generationConfig_2, generationConfig_3); //(citynet, pool, population, probability)
+			string text = "";
+			Tuple<CityNet, GenoRoute[], int, double> tuple = generationConfig;
+			double probability = tuple.Item4;
+			int population = tuple.Item3;
+			GenoRoute[] genepool = tuple.Item2;
+			CityNet citynet = tuple.Item1;
+			var patternInput = RouterGeneticAlgorithm.cxoverGenePool(citynet, genepool, population);
+			string item = patternInput.Item2;
+			GenoRoute[] item2 = patternInput.Item1;
+			// Order: crossover first, then mutation on parents and children together, then
+			// trimming to population. The result can hold fewer than population routes when
+			// invalid mutants are dropped.
+			GenoRoute[] item3 = RouterGeneticAlgorithm.trimGenepool(RouterGeneticAlgorithm.mutateGenepool(citynet, item2, probability), population);
+			text += item;
+			return new Tuple<GenoRoute[], string>(item3, text);
+		}
+
+		public static Tuple<GenoRoute[], string> populateGenpool(CityNet citynet, int cfrom, int cto, int population, bool detail)
+		{
+			string text = "";
+			// Every route here already passed ValidateRoute in randRoute, so the filter below
+			// keeps all of them. The loop can still spin without end when no valid route exists.
+			int[][] randpool = ((IEnumerable<int>)Enumerable.Range(0, Math.Max(population, 0)).Select(i => i).ToArray<int>()).Select(i =>
+			{
+				return RouterGeneticAlgorithm.randRoute(citynet, cfrom, cto);
+			}).ToArray<int[]>();
+			if (detail)
+			{
+				FSharpFunc<int, FSharpFunc<int, string>> format = ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<int, FSharpFunc<int, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<int, string>>, Unit, string, string, Tuple<int, int>>("\n Formulated GA Population - Cities: %A, Genepool: %A\n"));
+				int cityCount = citynet.Cities.Length;
+				text = text + format.Invoke(cityCount).Invoke(randpool.Length);
+				text += ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<int[][], string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int[][], string>, Unit, string, string, int[][]>("%A\n")).Invoke(randpool);
+			}
+			GenoRoute[] genepool = ((IEnumerable<int[]>)randpool).Select(route =>
+			{
+				var patternInput = citynet.ValidateRoute(route);
+				bool valid = patternInput.Item1;
+				double distance = patternInput.Item2;
+				if (valid)
+				{
+				return new GenoRoute(new Tuple<int[], double>(route, distance));
+				}
+				return null;
+			}).Where(genoRoute => genoRoute != null).ToArray<GenoRoute>();
+			return new Tuple<GenoRoute[], string>(genepool, text);
+		}
+
+		public partial class GenoRoute
+		{
+			internal int[] route;
+
+			internal double distance;
+
+			public int[] Route
+			{
+			get
+				{
+			return this.route;
+				}
+			}
+
+			public double Distance
+			{
+			get
+				{
+			return this.distance;
+				}
+			}
+		}
+	}
+}
