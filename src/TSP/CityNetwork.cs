@@ -14,6 +14,14 @@ namespace TSP
 
             internal string name;
 
+            public string Name => name;
+
+            public City(string name)
+            {
+                this.name = name;
+                paths = FSharpList<Path>.Empty;
+            }
+
             /// <summary>
             /// Adds the path to this city's outgoing list unless an Equals-equal path is already
             /// there.
@@ -32,7 +40,12 @@ namespace TSP
         [Serializable]
         public partial class Path
         {
-
+            public Path(Tuple<City, City, double> tuple)
+            {
+                fromCity = tuple.Item1;
+                toCity = tuple.Item2;
+                distance = tuple.Item3;
+            }
 
             public Tuple<City, City, double> Tuple => System.Tuple.Create(fromCity, toCity, distance);
 
@@ -62,6 +75,17 @@ namespace TSP
 
             internal FSharpList<Path> paths;
 
+            public FSharpList<City> Cities => cities;
+
+            public FSharpList<Path> Paths => paths;
+
+            public int CityCount => cities.Length;
+
+            public CityNet()
+            {
+                cities = FSharpList<City>.Empty;
+                paths = FSharpList<Path>.Empty;
+            }
 
             public void AddCity(string cityname)
             {

@@ -3,11 +3,11 @@ using System.Linq;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 
-using static CityNetwork;
-using static RouterGeneticAlgorithm;
-using static FileHandler;
+using static TSP.CityNetwork;
+using static TSP.RouterGeneticAlgorithm;
+using static TSP.FileHandler;
 
-using FSArray =    Microsoft.FSharp.Collections.FSharpList<CityNetwork.City>;
+using FSArray =    Microsoft.FSharp.Collections.FSharpList<TSP.CityNetwork.City>;
 
 namespace TSP {
     public static class Main {

@@ -1,5 +1,5 @@
 using App.Routing;
-using CityNetwork;
+using static TSP.CityNetwork;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using System;
@@ -277,6 +277,12 @@ namespace TSP
 
 			internal double distance;
 
+			public GenoRoute(Tuple<int[], double> tuple)
+			{
+				this.route = tuple.Item1;
+				this.distance = tuple.Item2;
+			}
+
 			public int[] Route
 			{
 			get
@@ -291,6 +297,35 @@ namespace TSP
 				{
 			return this.distance;
 				}
+			}
+		}
+
+		/// <summary>
+		/// Projection that gives a route's distance.
+		/// </summary>
+		public class GetDistance : FSharpFunc<GenoRoute, double>
+		{
+			public override double Invoke(GenoRoute genoroute)
+			{
+				return genoroute.Distance;
+			}
+		}
+
+		/// <summary>
+		/// Sorts a GenoRoute array by the projection, smallest first, into a new array.
+		/// </summary>
+		public class SortByProjection : FSharpFunc<GenoRoute[], GenoRoute[]>
+		{
+			internal FSharpFunc<GenoRoute, double> projection;
+
+			public SortByProjection(FSharpFunc<GenoRoute, double> projection)
+			{
+				this.projection = projection;
+			}
+
+			public override GenoRoute[] Invoke(GenoRoute[] genepool)
+			{
+				return ArrayModule.SortBy(this.projection, genepool);
 			}
 		}
 	}

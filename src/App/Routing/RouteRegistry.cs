@@ -3,9 +3,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Core;
 using TSP;
-using TSP.ComputationUtils;
-using TSP.MutableUtils;
-using TSP.RouterGeneticAlgorithm;
+using static TSP.RouterGeneticAlgorithm;
 
 namespace App.Routing
 {

@@ -1,0 +1,1 @@
+return TSP.Main.main(args);
