@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
+using App.Routing;
 
 using static TSP.CityNetwork;
 using static TSP.RouterGeneticAlgorithm;
@@ -11,9 +12,9 @@ using FSArray =    Microsoft.FSharp.Collections.FSharpList<TSP.CityNetwork.City>
 
 namespace TSP {
     public static class Main {
-        public static GenoRoute[] genepool;
-        public static GenoRoute best;
-        public static CityNet citynet = new CityNet();
+        public static GenoRoute[] genepool = RouteRegistry.Routes;
+        public static GenoRoute best = RouteRegistry.EmptyRoute;
+        public static CityNet citynet = RouteRegistry.Network;
 
         public static void showCities(FSArray cities) {
             foreach(City city in cities)
@@ -121,16 +122,17 @@ namespace TSP {
 
                     case "nextgen":
                         try {
-                            // The population argument is passed to nextGenpool reduced by one, so
-                            // "nextgen 10 0.1" hands it 9. Any non-integer, non-double or missing
-                            // argument lands in the catch and prints usage.
-                            var next = nextGenpool(citynet, genepool, int.Parse(argv[1]) - 1, double.Parse(argv[2]));
+                            // The population argument is passed to nextGenpool as typed. Any
+                            // non-integer, non-double or missing argument lands in the catch and
+                            // prints usage.
+                            var next = nextGenpool(citynet, genepool, int.Parse(argv[1]), double.Parse(argv[2]));
                             var pool = next.Item1;
                             genepool = sortbyDistance.Invoke(pool);
                             // best starts as the head of the popgen pool and is replaced only by a
                             // strictly shorter route, so it holds the shortest route seen across
                             // generations even if a later pool is worse. If popgen has not run,
-                            // best is null and this throws, which prints the nextgen usage.
+                            // the pool is empty and genepool[0] throws, which prints the nextgen
+                            // usage.
                             if((best.Distance) > genepool[0].Distance) {
                                 best = genepool[0];
                             }
@@ -148,8 +150,8 @@ namespace TSP {
                             return Core(input);
                         }
 
-                    // If popgen has not run, best is null and verboseRoute receives null; this
-                    // branch has no catch.
+                    // If popgen has not run, best is RouteRegistry's empty route, printed as
+                    // "| 0.0".
                     case "best":
                         var currentBestPrinter = PrintFormatLine<FSharpFunc<string, Unit>>(" Best: %s \n");
                         var currentBestText = verboseRoute(best);

@@ -81,6 +81,30 @@ namespace TSP.Tests
             Assert.StartsWith(" popgen [from:int] [to:int] [population:int] [verb:\"-v\"]", output[2]);
         }
 
+        static double Best(string text) => Distance(Regex.Match(text, " Best: .*").Value);
+
+        [Fact]
+        public void NextgenKeepsThePopulationAndTheBest()
+        {
+            string[] output = Run("popgen 0 5 8", "nextgen 6 0.5", "nextgen 6 0.5", "nextgen 6");
+            for (int i = 2; i <= 3; i++)
+            {
+                string[] pool = Pool(output[i]);
+                // No route is dropped on a full matrix, so the pool is cut to exactly the population.
+                Assert.Equal(6, pool.Length);
+                AssertShortestFirst(pool);
+                Assert.True(Best(output[i]) <= Best(output[i - 1]));
+            }
+            Assert.Equal(" nextgen [population:int] [mutateprobability:double]", output[4]);
+        }
+
+        [Fact]
+        public void BestShowsThePoolsFirstRoute()
+        {
+            string[] output = Run("popgen 0 5 6", "best");
+            Assert.Equal(" Best: " + Pool(output[1])[0] + " \n", output[2]);
+        }
+
         [Fact]
         public void TestcxoverPrintsTheChildOfTwoRoutes()
         {
