@@ -32,9 +32,9 @@ namespace TSP {
             while(true) {
                 Console.Write("> ");
                 // Repeated spaces produce empty tokens, which are dropped so "popgen  1 2 3" still
-                // yields four arguments. ReadLine returns null at end of input, so Split would
-                // throw here.
-                var argv = Console.ReadLine().Split(' ').Where(s => s != "").ToArray();
+                // yields four arguments. ReadLine returns null at end of input, which ends the
+                // program as "exit" does.
+                var argv = (Console.ReadLine() ?? "exit").Split(' ').Where(s => s != "").ToArray();
                 if(argv.Length == 0) {
                     input = "";
                     continue;
