@@ -81,10 +81,10 @@ namespace TSP
 				if ((RouterGeneticAlgorithm.Random.NextDouble() < probability))
 				{
 					int rlength = i.Route.Length - 1;
-					// Swap positions fall in 1..Length-4 because Next excludes its upper bound, so
+					// Swap positions fall in 1..Length-2 because Next excludes its upper bound, so
 					// the start and end cities never move. Both picks may be equal, which leaves
-					// the route unchanged. Routes of 4 cities or fewer make Next throw.
-					int[] mroute = swapMutate(i.Route, RouterGeneticAlgorithm.Random.Next(1, rlength - 2), RouterGeneticAlgorithm.Random.Next(1, rlength - 2));
+					// the route unchanged.
+					int[] mroute = swapMutate(i.Route, RouterGeneticAlgorithm.Random.Next(1, rlength), RouterGeneticAlgorithm.Random.Next(1, rlength));
 					var patternInput = citynet.ValidateRoute(mroute);
 					bool vroute = patternInput.Item1;
 					double droute = patternInput.Item2;

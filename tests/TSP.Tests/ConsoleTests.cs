@@ -117,11 +117,13 @@ namespace TSP.Tests
         [Fact]
         public void TestmutatePrintsThePoolBeforeAndAfter()
         {
-            string[] output = Run("popgen 0 5 6", "testmutate 1.0", "testmutate");
+            string[] output = Run("popgen 0 5 30", "testmutate 1.0", "testmutate");
             string[] parts = output[2].Split(" after mutation");
-            Assert.Equal(6, Pool(parts[0]).Length);
+            string[] before = Pool(parts[0]), after = Pool(parts[1]);
             // Every mutant is valid on a full matrix, so none is dropped.
-            Assert.Equal(6, Pool(parts[1]).Length);
+            Assert.Equal(30, after.Length);
+            // Any city between the ends can move, the fourth and fifth too.
+            Assert.Contains(Enumerable.Range(0, 30), i => !before[i].Split('-')[3..5].SequenceEqual(after[i].Split('-')[3..5]));
             Assert.EndsWith("\ntestmutate [probability:double]", output[3]);
         }
 
