@@ -120,6 +120,7 @@ namespace TSP.Tests
             string[] output = Run("popgen 0 5 30", "testmutate 1.0", "testmutate");
             string[] parts = output[2].Split(" after mutation");
             string[] before = Pool(parts[0]), after = Pool(parts[1]);
+            Assert.Equal(30, before.Length);
             // Every mutant is valid on a full matrix, so none is dropped.
             Assert.Equal(30, after.Length);
             // Any city between the ends can move, the fourth and fifth too.
