@@ -185,13 +185,8 @@ namespace TSP
 			return new Tuple<int[], string>(item, text);
 		}
 
-		public static Tuple<GenoRoute[], string> cxoverGenePool(CityNet cxoverconf_0, GenoRoute[] cxoverconf_1, int cxoverconf_2)
+		public static Tuple<GenoRoute[], string> cxoverGenePool(CityNet citynet, GenoRoute[] genepool, int population)
 		{
-			var cxoverconf = new Tuple<CityNet, GenoRoute[], int>(cxoverconf_0, cxoverconf_1, cxoverconf_2);
-			Tuple<CityNet, GenoRoute[], int> tuple = cxoverconf;;
-			int population = tuple.Item3;
-			GenoRoute[] genepool = tuple.Item2;
-			CityNet citynet = tuple.Item1;
 			string verbose = "";
 			// Pairs neighbours 0-1, 2-3 and so on. With an odd pool the last route has no partner
 			// and is only carried over, for example 7 routes give 3 pairs.
@@ -221,15 +216,9 @@ namespace TSP
 			return new Tuple<GenoRoute[], string>(RouterGeneticAlgorithm.sortbyDistance.Invoke(SeqModule.ToArray<GenoRoute>(SeqModule.Append<GenoRoute>(genepool, children))), verbose);
 		}
 
-		public static Tuple<GenoRoute[], string> nextGenpool(CityNet generationConfig_0, GenoRoute[] generationConfig_1, int generationConfig_2, double generationConfig_3)
+		public static Tuple<GenoRoute[], string> nextGenpool(CityNet citynet, GenoRoute[] genepool, int population, double probability)
 		{
-			var generationConfig = new Tuple<CityNet, GenoRoute[], int, double>(generationConfig_0, generationConfig_1, generationConfig_2, generationConfig_3); //(citynet, pool, population, probability)
 			string text = "";
-			Tuple<CityNet, GenoRoute[], int, double> tuple = generationConfig;
-			double probability = tuple.Item4;
-			int population = tuple.Item3;
-			GenoRoute[] genepool = tuple.Item2;
-			CityNet citynet = tuple.Item1;
 			var patternInput = RouterGeneticAlgorithm.cxoverGenePool(citynet, genepool, population);
 			string item = patternInput.Item2;
 			GenoRoute[] item2 = patternInput.Item1;
