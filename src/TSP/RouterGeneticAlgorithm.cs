@@ -43,7 +43,7 @@ namespace TSP
             // exists between cityfrom and cityto.
             while (true)
             {
-                int[] array = Enumerable.Range(0, citynet.CityCount).Select(i => i).ToArray();
+                int[] array = Enumerable.Range(0, citynet.CityCount).ToArray();
                 shuffle(array);
                 // Pins cityfrom to the first slot and cityto to the last. The search assumes
                 // cityfrom and cityto are different cities in the range 0..CityCount-1.
@@ -76,7 +76,7 @@ namespace TSP
 
 		public static GenoRoute[] mutateGenepool(CityNet citynet, GenoRoute[] genepool, double probability)
 		{
-			return ((IEnumerable<GenoRoute>)genepool).SelectMany(i => 
+			return genepool.SelectMany(i => 
 			{
 				if ((RouterGeneticAlgorithm.Random.NextDouble() < probability))
 				{
@@ -115,7 +115,7 @@ namespace TSP
 				GenoRoute[] sortedpool = RouterGeneticAlgorithm.sortbyDistance.Invoke(genepool);
 				// Keeps the first cap routes after sorting by distance. A negative cap gives an
 				// empty pool.
-				return ((IEnumerable<int>)Enumerable.Range(0, Math.Max(cap, 0)).Select(i => i).ToArray<int>()).Select(i =>
+				return Enumerable.Range(0, Math.Max(cap, 0)).Select(i =>
 				{
 					return sortedpool[i];
 				}).ToArray<GenoRoute>();
@@ -163,9 +163,9 @@ namespace TSP
 			// never touches the fixed start or the last slot. Next's upper bound is exclusive, so
 			// a route of 3 cities or fewer makes Next throw.
 			FSharpList<int> rangeA = ListModule.Sort(FSharpList<int>.Cons(RouterGeneticAlgorithm.Random.Next(1, grouteA.Route.Length - 2), FSharpList<int>.Cons(RouterGeneticAlgorithm.Random.Next(1, grouteA.Route.Length - 2), FSharpList<int>.Empty)));
-			FSharpList<int> subsetA = SeqModule.ToList(((IEnumerable<int>)Enumerable.Range(0, grouteA.Route.Length).Select(i => i).ToArray<int>()).Select(i =>
+			FSharpList<int> subsetA = SeqModule.ToList(Enumerable.Range(0, grouteA.Route.Length).Select(i =>
 			{
-				if ((((i >= rangeA[0]) ? true : false) && ((i <= rangeA[1]) ? true : false)))
+				if (i >= rangeA[0] && i <= rangeA[1])
 				{
 					return grouteA.Route[i];
 				}
@@ -174,14 +174,14 @@ namespace TSP
 			// Route B's cities in B's order, minus any city kept from A; these fill A's -1 gaps.
 			// For example, A=[0,3,1,2,4], B=[0,2,3,1,4] with cuts 1..2 gives SubsA=[-1,3,1,-1,-1],
 			// FillB=[0,2,4] and child=[0,3,1,2,4].
-			FSharpList<int> subsetB = SeqModule.ToList(((IEnumerable<int>)grouteB.Route).Where(i =>
+			FSharpList<int> subsetB = SeqModule.ToList(grouteB.Route.Where(i =>
 			{
 				return !ListModule.Exists(FSharpFunc<int, bool>.FromConverter(x => x == i), subsetA);
 			}));
 			FSharpList<int> child = RouterGeneticAlgorithm.cxover(subsetA, subsetB);
 			string text = "";
 			text = text + ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<int[], FSharpFunc<int[], FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, string>>>>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int[], FSharpFunc<int[], FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, FSharpFunc<FSharpList<int>, string>>>>>, Unit, string, string, Tuple<int[], int[], FSharpList<int>, FSharpList<int>, FSharpList<int>>>("GRouteA: %A\nGRouteB: %A\n SubsA: %A\n FillB: %A\n Child: %A\n\n")).Invoke(grouteA.Route).Invoke(grouteB.Route).Invoke(subsetA).Invoke(subsetB).Invoke(child);
-			int[] item = ((IEnumerable<int>)child).Select(i => i).ToArray<int>();
+			int[] item = child.ToArray();
 			return new Tuple<int[], string>(item, text);
 		}
 
@@ -192,7 +192,7 @@ namespace TSP
 			// and is only carried over, for example 7 routes give 3 pairs.
 			int num = (genepool.Length % 2 == 0) ? (genepool.Length / 2) : ((genepool.Length - 1) / 2); //consider odd numbers
 			int routePairs = num;
-			GenoRoute[] children = ((IEnumerable<int>)Enumerable.Range(0, routePairs).Select(i => i).ToArray<int>()).Select(i =>
+			GenoRoute[] children = Enumerable.Range(0, routePairs).Select(i =>
 			{
 				var patternInput = cxoverRoutes(genepool[i * 2], genepool[i * 2 + 1]);
 				string verb = patternInput.Item2;
@@ -235,7 +235,7 @@ namespace TSP
 			string text = "";
 			// Every route here already passed ValidateRoute in randRoute, so the filter below
 			// keeps all of them. The loop can still spin without end when no valid route exists.
-			int[][] randpool = ((IEnumerable<int>)Enumerable.Range(0, Math.Max(population, 0)).Select(i => i).ToArray<int>()).Select(i =>
+			int[][] randpool = Enumerable.Range(0, Math.Max(population, 0)).Select(i =>
 			{
 				return RouterGeneticAlgorithm.randRoute(citynet, cfrom, cto);
 			}).ToArray<int[]>();
@@ -246,7 +246,7 @@ namespace TSP
 				text = text + format.Invoke(cityCount).Invoke(randpool.Length);
 				text += ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<int[][], string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int[][], string>, Unit, string, string, int[][]>("%A\n")).Invoke(randpool);
 			}
-			GenoRoute[] genepool = ((IEnumerable<int[]>)randpool).Select(route =>
+			GenoRoute[] genepool = randpool.Select(route =>
 			{
 				var patternInput = citynet.ValidateRoute(route);
 				bool valid = patternInput.Item1;
