@@ -63,8 +63,7 @@ namespace TSP
             internal double distance;
             public void Makepath()
             {
-                Path path = this;
-                path.From.NewNeighbour(this);
+                From.NewNeighbour(this);
             }
         }
 
@@ -104,7 +103,6 @@ namespace TSP
             /// </summary>
             public bool BuildFrom2DArray(double[][] array)
             {
-                CityNet cityNet = this;
                 // Both lists are cleared first, so a failed build leaves a partial network, not
                 // the old one.
                 cities = FSharpList<City>.Empty;
@@ -120,7 +118,7 @@ namespace TSP
                         do
                         {
                             string cityname = "City" + num.ToString();
-                            cityNet.AddCity(cityname);
+                            AddCity(cityname);
                         }
                         while (num++ != num2);
                     }
@@ -136,18 +134,15 @@ namespace TSP
                                 // A row longer than the first row, or more rows than columns,
                                 // makes the index go past the city list; the exception is caught
                                 // and the build returns false.
-                                Path @as = new Path(Tuple.Create(cities[y0], cities[num3], array[y0][num3]));
-                                Path path = @as;
-                                Path xs = path;
-                                City from = xs.From;
-                                City to = xs.To;
+                                Path path = new Path(Tuple.Create(cities[y0], cities[num3], array[y0][num3]));
+                                City from = path.From;
+                                City to = path.To;
                                 // Self-loops and zero distances are left out, so a 0 entry in the
                                 // matrix means there is no path.
-                                if (!object.Equals(from, to) && xs.Distance != 0.0)
+                                if (!object.Equals(from, to) && path.Distance != 0.0)
                                 {
-                                    Path path2 = path;
-                                    path2.Makepath();
-                                    paths = ListModule.Append(paths, FSharpList<Path>.Cons(path2, FSharpList<Path>.Empty));
+                                    path.Makepath();
+                                    paths = ListModule.Append(paths, FSharpList<Path>.Cons(path, FSharpList<Path>.Empty));
                                 }
                             }
                             while (num3++ != num2);
@@ -168,9 +163,8 @@ namespace TSP
             /// </summary>
             public Tuple<bool, double> ValidateRoute(int[] route)
             {
-                Tuple<double, bool> tuple = Tuple.Create(0.0, true);
-                bool item = tuple.Item2;
-                double item2 = tuple.Item1;
+                bool item = true;
+                double item2 = 0.0;
                 int num = 0;
                 // Going up to Length - 2 keeps route[num + 1] in range. No leg back to the start
                 // is added.
@@ -202,7 +196,6 @@ namespace TSP
             /// </summary>
             public Tuple<bool, double> PathExist(int cityfrom, int cityto)
             {
-                CityNet d = this;
                 if (ListModule.Exists(FSharpFunc<Path, bool>.FromConverter(delegate (Path x)
                 {
                     if (x.From != Cities[cityfrom])
@@ -210,7 +203,7 @@ namespace TSP
                         return false;
                     }
                     return (x.To == Cities[cityto]);
-                }), d.Paths))
+                }), Paths))
                 {
                     return Tuple.Create(true, ListModule.Find(FSharpFunc<Path, bool>.FromConverter(delegate (Path x)
                     {
@@ -219,7 +212,7 @@ namespace TSP
                             return false;
                         }
                         return (x.To == Cities[cityto]);
-                    }), d.Paths).Distance);
+                    }), Paths).Distance);
                 }
                 return Tuple.Create(false, 0.0);
             }
