@@ -85,9 +85,9 @@ namespace TSP
 					// the start and end cities never move. Both picks may be equal, which leaves
 					// the route unchanged.
 					int[] mroute = swapMutate(i.Route, RouterGeneticAlgorithm.Random.Next(1, rlength), RouterGeneticAlgorithm.Random.Next(1, rlength));
-					var patternInput = citynet.ValidateRoute(mroute);
-					bool vroute = patternInput.Item1;
-					double droute = patternInput.Item2;
+					var validation = citynet.ValidateRoute(mroute);
+					bool vroute = validation.Item1;
+					double droute = validation.Item2;
 					// A mutation that yields an invalid route removes the route from the pool
 					// instead of keeping the original, so mutation can shrink the pool.
 					return (vroute) ? new[] { new GenoRoute(new Tuple<int[], double>(mroute, droute)) } : new GenoRoute[0];
@@ -194,15 +194,15 @@ namespace TSP
 			int routePairs = num;
 			GenoRoute[] children = Enumerable.Range(0, routePairs).Select(i =>
 			{
-				var patternInput = cxoverRoutes(genepool[i * 2], genepool[i * 2 + 1]);
-				string verb = patternInput.Item2;
-				int[] child = patternInput.Item1;
+				var crossover = cxoverRoutes(genepool[i * 2], genepool[i * 2 + 1]);
+				string verb = crossover.Item2;
+				int[] child = crossover.Item1;
 				// The lambda appends to the captured string, so the log is filled only when
 				// ToArray forces the query.
 				verbose = verbose + verb;
-				var patternInput0 = citynet.ValidateRoute(child);
-				bool valid = patternInput0.Item1;
-				double distance = patternInput0.Item2;
+				var validation = citynet.ValidateRoute(child);
+				bool valid = validation.Item1;
+				double distance = validation.Item2;
 				if (valid)
 				{
 					return new GenoRoute(new Tuple<int[], double>(child, distance));
@@ -219,9 +219,9 @@ namespace TSP
 		public static Tuple<GenoRoute[], string> nextGenpool(CityNet citynet, GenoRoute[] genepool, int population, double probability)
 		{
 			string text = "";
-			var patternInput = RouterGeneticAlgorithm.cxoverGenePool(citynet, genepool, population);
-			string item = patternInput.Item2;
-			GenoRoute[] item2 = patternInput.Item1;
+			var crossover = RouterGeneticAlgorithm.cxoverGenePool(citynet, genepool, population);
+			string item = crossover.Item2;
+			GenoRoute[] item2 = crossover.Item1;
 			// Order: crossover first, then mutation on parents and children together, then
 			// trimming to population. The result can hold fewer than population routes when
 			// invalid mutants are dropped.
@@ -248,9 +248,9 @@ namespace TSP
 			}
 			GenoRoute[] genepool = randpool.Select(route =>
 			{
-				var patternInput = citynet.ValidateRoute(route);
-				bool valid = patternInput.Item1;
-				double distance = patternInput.Item2;
+				var validation = citynet.ValidateRoute(route);
+				bool valid = validation.Item1;
+				double distance = validation.Item2;
 				if (valid)
 				{
 				return new GenoRoute(new Tuple<int[], double>(route, distance));
